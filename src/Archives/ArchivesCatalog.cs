@@ -4,7 +4,6 @@ using COSystemLib;
 using System.Data;
 using COSystemLib.Base;
 using COSystemLib.Ado;
-using HumanResourceLib.Personnel;
 namespace AdministrationLib.Archives
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using COSystemLib;
 using System.Data;
-using COSystemLib.Place;
 using COSystemLib.Base;
 using COSystemLib.Ado;
 namespace AdministrationLib.Archives

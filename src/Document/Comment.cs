@@ -3,7 +3,6 @@ using System.Linq;
 using COSystemLib;
 using System.Data;
 using COSystemLib.Base;
-using COSystemLib.Place;
 using System.Web;
 using COSystemLib.Ado;
 namespace AdministrationLib.Document
