@@ -11,6 +11,11 @@ namespace COSystemLib
     /// </summary>
     public static class DataSource
     {
+        // 连接串与提供程序在第一次访问时读取一次
+        private static readonly ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings["ConnectionString"];
+        private static readonly DbProviderFactory factory = DbProviderFactories.GetFactory(
+            string.IsNullOrEmpty(settings.ProviderName) ? "System.Data.SqlClient" : settings.ProviderName);
+
         public static ReturnCode Query(string sql, ParameterList parameters, DataTable table)
         {
             return Run(sql, CommandType.Text, parameters, table);
@@ -44,9 +49,6 @@ namespace COSystemLib
         private static ReturnCode Run(string text, CommandType type, ParameterList parameters, DataTable table)
         {
             ReturnCode rc = new ReturnCode();
-            ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings["ConnectionString"];
-            DbProviderFactory factory = DbProviderFactories.GetFactory(
-                string.IsNullOrEmpty(settings.ProviderName) ? "System.Data.SqlClient" : settings.ProviderName);
             try
             {
                 using (DbConnection connection = factory.CreateConnection())
