@@ -78,15 +78,5 @@ namespace AdministrationLib.Tests
             Assert.Equal(-100, rc.Code);
             Assert.Contains("No_Such_Table", rc.Message);
         }
-
-        protected static string[] Column(DataTable table, string name)
-        {
-            string[] values = new string[table.Rows.Count];
-            for (int i = 0; i < values.Length; i++)
-            {
-                values[i] = PublicFuction.CNullToStr(table.Rows[i][name]);
-            }
-            return values;
-        }
     }
 }

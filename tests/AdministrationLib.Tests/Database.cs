@@ -70,6 +70,16 @@ namespace AdministrationLib.Tests
             return Query(sql).Rows[0][0];
         }
 
+        protected static string[] Column(DataTable table, string name)
+        {
+            string[] values = new string[table.Rows.Count];
+            for (int i = 0; i < values.Length; i++)
+            {
+                values[i] = PublicFuction.CNullToStr(table.Rows[i][name]);
+            }
+            return values;
+        }
+
         protected static void Login(string userID)
         {
             HttpContext context = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
