@@ -263,3 +263,105 @@ CREATE TABLE HumanResource_ChangeDetail (
     ChangeDate datetime
 )
 GO
+
+-- The received documents of @UserID (as Document.queryMyReceive(string) picks them), narrowed by the
+-- optional filters; with @IsDel = 1 they are marked deleted for the user instead of being returned.
+CREATE PROCEDURE Office_Document_Search
+    @UserID bigint,
+    @DocCode varchar(2000) = NULL,
+    @Title varchar(2000) = NULL,
+    @SendOrg varchar(2000) = NULL,
+    @ClassID varchar(2000) = NULL,
+    @IsDel bigint = 0
+AS
+BEGIN
+    SET NOCOUNT ON
+    Declare @MinDate datetime
+    IF IsNull((Select Top 1 ParamValue From System_ParamValue Where ParamTypeID='10052002' Order By OrderID),'1')='1'
+        Select @MinDate=Max(ChangeDate) From HumanResource_ChangeDetail Where UserID=@UserID
+    Create Table #Picked (ID bigint)
+    Insert Into #Picked (ID)
+    Select A.ID From Office_Document A
+    Where A.ID IN (
+        Select RelateID From Office_RelateUser
+        Where TableName in ('Office_Document_C','Office_Document_M')
+            And ((TypeID=1 And CID=@UserID)
+                Or (TypeID=2 And CID IN (Select DepartmentID From System_Users Where UserID=@UserID Union Select DepartmentID From System_UserDepartment Where UserID=@UserID)))
+    )
+    And A.ID Not IN (
+        Select CID From Office_UserDelete Where TableName='Office_Document' And UserID=@UserID
+        Union
+        Select CID From Office_UserDelete Where TableName='Office_Document_Send' And CID Not IN (Select CID From Office_ReadLog Where DataTable='Office_Document' And ReadUserID=@UserID)
+    )
+    And IsNull(A.Status,0) Not IN (0)
+    And (@MinDate Is Null Or IsNull(DateDiff(d,A.SendDate,@MinDate),0)<=0 Or Not Exists (
+        Select 1 From Office_RelateUser R Where R.RelateID=A.ID And R.TypeID=2 And R.CID IN (Select DepartmentID From System_Users Where UserID=@UserID)))
+    And (@DocCode Is Null Or A.DocCode Like '%'+@DocCode+'%')
+    And (@Title Is Null Or A.Title Like '%'+@Title+'%')
+    And (@SendOrg Is Null Or A.SendOrg Like '%'+@SendOrg+'%')
+    And (@ClassID Is Null Or A.ClassID=@ClassID)
+    SET NOCOUNT OFF
+    IF @IsDel=1
+        Insert Into Office_UserDelete (TableName,CID,UserID,ActionDate)
+        Select 'Office_Document',ID,@UserID,GetDate() From #Picked
+    ELSE
+        Select A.*,U.UserName As SendUserName,
+            R.ReadNum As ReadNum,MR.MyReadNum,IsNull(DC.CommentNum,0) As CommentNum,IsNull(DCR.NotCommentReadNum,0) As NotCommentReadNum,
+            P.ParamValueName As ClassName,D.DepartmentName SendDepartmentName,D.AncestorName As SendAncestorName
+        From Office_Document A
+        Left Join System_ParamValue P On A.ClassID=P.ParamValueID And P.ParamTypeID='10052001'
+        Left Join System_Users U On A.CreateUserID=U.UserID
+        Left Join System_Department D On U.DepartmentID=D.DepartmentID
+        Left Join (Select CID,Count(*) As ReadNum From Office_ReadLog Where DataTable='Office_Document' Group By CID) R On A.ID=R.CID
+        Left Join (Select CID,Count(*) As MyReadNum From Office_ReadLog Where DataTable='Office_Document' And ReadUserID=@UserID Group By CID) MR On A.ID=MR.CID
+        Left Join (Select CID,Count(*) As CommentNum From Office_Comment Where TableName='Office_Document' Group By CID) DC On A.ID=DC.CID
+        Left Join (
+            Select C.CID,Count(*) As NotCommentReadNum From Office_Comment C
+            Where C.TableName='Office_Document'
+                And Not Exists (Select 1 From Office_ReadLog Where DataTable='Office_Comment' And ReadUserID=@UserID And CID=C.ID)
+            Group By C.CID
+        ) DCR On A.ID=DCR.CID
+        Where A.ID IN (Select ID From #Picked)
+        Order By A.SendDate Desc,A.ID Desc
+    Drop Table #Picked
+END
+GO
+
+-- The home page's list of the same documents, with the columns of Document.HomeMyReceive(string, int).
+CREATE PROCEDURE Office_Document_HomeSearch
+    @UserID bigint,
+    @DocCode varchar(2000) = NULL,
+    @Title varchar(2000) = NULL,
+    @SendOrg varchar(2000) = NULL,
+    @ClassID varchar(2000) = NULL
+AS
+BEGIN
+    Declare @MinDate datetime
+    IF IsNull((Select Top 1 ParamValue From System_ParamValue Where ParamTypeID='10052002' Order By OrderID),'1')='1'
+        Select @MinDate=Max(ChangeDate) From HumanResource_ChangeDetail Where UserID=@UserID
+    Select A.*,U.UserName As SendUserName,MR.MyReadNum,P.ParamValueName As ClassName
+    From Office_Document A
+    Left Join System_ParamValue P On A.ClassID=P.ParamValueID And P.ParamTypeID='10052001'
+    Left Join System_Users U On A.CreateUserID=U.UserID
+    Left Join (Select CID,Count(*) As MyReadNum From Office_ReadLog Where DataTable='Office_Document' And ReadUserID=@UserID Group By CID) MR On A.ID=MR.CID
+    Where A.ID IN (
+        Select RelateID From Office_RelateUser
+        Where TableName in ('Office_Document_C','Office_Document_M')
+            And ((TypeID=1 And CID=@UserID)
+                Or (TypeID=2 And CID IN (Select DepartmentID From System_Users Where UserID=@UserID Union Select DepartmentID From System_UserDepartment Where UserID=@UserID)))
+    )
+    And A.ID Not IN (
+        Select CID From Office_UserDelete Where TableName='Office_Document' And UserID=@UserID
+        Union
+        Select CID From Office_UserDelete Where TableName='Office_Document_Send' And CID Not IN (Select CID From Office_ReadLog Where DataTable='Office_Document' And ReadUserID=@UserID)
+    )
+    And IsNull(A.Status,0) Not IN (0)
+    And (@MinDate Is Null Or IsNull(DateDiff(d,A.SendDate,@MinDate),0)<=0 Or Not Exists (
+        Select 1 From Office_RelateUser R Where R.RelateID=A.ID And R.TypeID=2 And R.CID IN (Select DepartmentID From System_Users Where UserID=@UserID)))
+    And (@DocCode Is Null Or A.DocCode Like '%'+@DocCode+'%')
+    And (@Title Is Null Or A.Title Like '%'+@Title+'%')
+    And (@SendOrg Is Null Or A.SendOrg Like '%'+@SendOrg+'%')
+    And (@ClassID Is Null Or A.ClassID=@ClassID)
+    Order By A.ID Desc
+END
+GO

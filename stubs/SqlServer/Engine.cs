@@ -25,6 +25,7 @@ namespace SqlServerStandIn
         internal readonly Dictionary<string, Variable> Variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
         internal readonly List<DataTable> Results = new List<DataTable>();
         internal int RowsAffected = -1;
+        private bool noCount;
         private static bool registered;
 
         internal Engine(SqliteConnection db)
@@ -154,6 +155,11 @@ namespace SqlServerStandIn
             }
             else if (statement is PredicateSetStatement)
             {
+                PredicateSetStatement set = (PredicateSetStatement)statement;
+                if ((set.Options & SetOptions.NoCount) != 0)
+                {
+                    noCount = set.IsOn;
+                }
             }
             else if (statement is CreateTableStatement)
             {
@@ -191,7 +197,7 @@ namespace SqlServerStandIn
             else
             {
                 int count = Exec(new Renderer(this).Render(statement));
-                if (statement is InsertStatement || statement is UpdateStatement || statement is DeleteStatement)
+                if (!noCount && (statement is InsertStatement || statement is UpdateStatement || statement is DeleteStatement))
                 {
                     RowsAffected = Math.Max(RowsAffected, 0) + count;
                 }
