@@ -77,7 +77,7 @@ namespace SqlServerStandIn
             HashSet<string> missing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (ProcedureParameter declared in procedure.Parameters)
             {
-                string kind = KindOf(declared.DataType);
+                string kind = SqliteType(declared.DataType);
                 Variables[declared.VariableName.Value] = new Variable { Kind = kind, Value = declared.Value == null ? null : ToKind(kind, Evaluate(declared.Value)) };
                 if (declared.Value == null)
                 {
@@ -115,7 +115,7 @@ namespace SqlServerStandIn
             {
                 foreach (DeclareVariableElement element in ((DeclareVariableStatement)statement).Declarations)
                 {
-                    string kind = KindOf(element.DataType);
+                    string kind = SqliteType(element.DataType);
                     Variables[element.VariableName.Value] = new Variable { Kind = kind, Value = element.Value == null ? null : ToKind(kind, Evaluate(element.Value)) };
                 }
             }
@@ -279,8 +279,9 @@ namespace SqlServerStandIn
                     {
                         name = reader.GetName(i) + n;
                     }
+                    // SQLite types each value, not each column: a column of mixed values is kept as object
                     List<Type> types = rows.Select(r => r[i]).Where(v => v != DBNull.Value).Select(v => v.GetType()).Distinct().ToList();
-                    table.Columns.Add(name, types.Count == 1 ? types[0] : types.All(t => t == typeof(long) || t == typeof(double)) && types.Count > 0 ? typeof(double) : types.Count == 0 ? typeof(string) : typeof(object));
+                    table.Columns.Add(name, types.Count == 0 ? typeof(string) : types.Count == 1 ? types[0] : typeof(object));
                 }
             }
             foreach (object[] row in rows)
@@ -318,11 +319,6 @@ namespace SqlServerStandIn
                 default:
                     return "TEXT";
             }
-        }
-
-        private static string KindOf(DataTypeReference type)
-        {
-            return SqliteType(type);
         }
 
         private static string KindOf(DbType type)
