@@ -27,6 +27,7 @@ namespace SqlServerStandIn
         internal int RowsAffected = -1;
         private bool noCount;
         private static bool registered;
+        private const string ProceduresTable = "CREATE TABLE IF NOT EXISTS __procedures (Name TEXT PRIMARY KEY COLLATE NOCASE, Body TEXT)";
 
         internal Engine(SqliteConnection db)
         {
@@ -62,7 +63,7 @@ namespace SqlServerStandIn
 
         private void RunProcedure(string name, List<DbParameter> parameters)
         {
-            Exec("CREATE TABLE IF NOT EXISTS __procedures (Name TEXT PRIMARY KEY COLLATE NOCASE, Body TEXT)");
+            Exec(ProceduresTable);
             object body;
             using (SqliteCommand command = new SqliteCommand("SELECT Body FROM __procedures WHERE Name=@name", db))
             {
@@ -168,7 +169,7 @@ namespace SqlServerStandIn
             else if (statement is CreateProcedureStatement)
             {
                 CreateProcedureStatement procedure = (CreateProcedureStatement)statement;
-                Exec("CREATE TABLE IF NOT EXISTS __procedures (Name TEXT PRIMARY KEY COLLATE NOCASE, Body TEXT)");
+                Exec(ProceduresTable);
                 using (SqliteCommand command = new SqliteCommand("INSERT OR REPLACE INTO __procedures (Name, Body) VALUES (@name, @body)", db))
                 {
                     command.Parameters.AddWithValue("@name", procedure.ProcedureReference.Name.BaseIdentifier.Value);
@@ -211,12 +212,18 @@ namespace SqlServerStandIn
 
         private void Assign(string name, object value)
         {
+            Variable variable = Lookup(name);
+            variable.Value = ToKind(variable.Kind, value);
+        }
+
+        private Variable Lookup(string name)
+        {
             Variable variable;
             if (!Variables.TryGetValue(name, out variable))
             {
                 throw new SqlServerException("Must declare the scalar variable \"" + name + "\".");
             }
-            variable.Value = ToKind(variable.Kind, value);
+            return variable;
         }
 
         private SqliteCommand Command(Renderer.Sql sql)
@@ -224,12 +231,7 @@ namespace SqlServerStandIn
             SqliteCommand command = new SqliteCommand(sql.Text, db);
             foreach (string name in sql.Used)
             {
-                Variable variable;
-                if (!Variables.TryGetValue(name, out variable))
-                {
-                    throw new SqlServerException("Must declare the scalar variable \"" + name + "\".");
-                }
-                command.Parameters.AddWithValue(name, variable.Value ?? DBNull.Value);
+                command.Parameters.AddWithValue(name, Lookup(name).Value ?? DBNull.Value);
             }
             return command;
         }
