@@ -275,6 +275,11 @@ CREATE PROCEDURE Office_Document_Search
     @IsDel bigint = 0
 AS
 BEGIN
+    -- Both callers double the single quotes of the filters (CStrToSqlStr); turn them back into one
+    Set @DocCode=Replace(@DocCode,'''''','''')
+    Set @Title=Replace(@Title,'''''','''')
+    Set @SendOrg=Replace(@SendOrg,'''''','''')
+    Set @ClassID=Replace(@ClassID,'''''','''')
     SET NOCOUNT ON
     Declare @MinDate datetime
     IF IsNull((Select Top 1 ParamValue From System_ParamValue Where ParamTypeID='10052002' Order By OrderID),'1')='1'

@@ -145,11 +145,13 @@ namespace AdministrationLib.Tests
             Send("Budget", "201", "");
             Send("Plans", "", "2");
             Send("Budget other", "202", "");
+            Send("O'Neil's memo", "201", "");
             Login("201");
             DataTable found = new Document.Document().queryMyReceive(new Hashtable { { "@Title", "udg" }, { "@SendOrg", "ffic" }, { "@ClassID", "1" } });
             Assert.Equal(new[] { "Budget" }, Column(found, "Title"));
             Assert.Equal("Notice 0 Wang", string.Join(" ", found.Rows[0]["ClassName"], found.Rows[0]["CommentNum"], found.Rows[0]["SendUserName"]));
             Assert.Equal(new[] { "Plans" }, Column(new Document.Document().HomeMyReceive(new Hashtable { { "@DocCode", "D-Pl" } }), "Title"));
+            Assert.Equal(new[] { "O'Neil's memo" }, Column(new Document.Document().queryMyReceive(new Hashtable { { "@Title", "O'Neil" } }), "Title"));
             Assert.Empty(new Document.Document().queryMyReceive(new Hashtable { { "@Nothing", "x" } }).Rows);
             Assert.Empty(new Document.Document().HomeMyReceive(new Hashtable { { "@Nothing", "x" } }).Rows);
         }
