@@ -78,8 +78,7 @@ namespace SqlServerStandIn
             HashSet<string> missing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (ProcedureParameter declared in procedure.Parameters)
             {
-                string kind = SqliteType(declared.DataType);
-                Variables[declared.VariableName.Value] = new Variable { Kind = kind, Value = declared.Value == null ? null : ToKind(kind, Evaluate(declared.Value)) };
+                Declare(declared.VariableName.Value, declared.DataType, declared.Value);
                 if (declared.Value == null)
                 {
                     missing.Add(declared.VariableName.Value);
@@ -116,8 +115,7 @@ namespace SqlServerStandIn
             {
                 foreach (DeclareVariableElement element in ((DeclareVariableStatement)statement).Declarations)
                 {
-                    string kind = SqliteType(element.DataType);
-                    Variables[element.VariableName.Value] = new Variable { Kind = kind, Value = element.Value == null ? null : ToKind(kind, Evaluate(element.Value)) };
+                    Declare(element.VariableName.Value, element.DataType, element.Value);
                 }
             }
             else if (statement is SetVariableStatement)
@@ -203,6 +201,12 @@ namespace SqlServerStandIn
                     RowsAffected = Math.Max(RowsAffected, 0) + count;
                 }
             }
+        }
+
+        private void Declare(string name, DataTypeReference type, ScalarExpression initial)
+        {
+            string kind = SqliteType(type);
+            Variables[name] = new Variable { Kind = kind, Value = initial == null ? null : ToKind(kind, Evaluate(initial)) };
         }
 
         private object Evaluate(ScalarExpression expression)
