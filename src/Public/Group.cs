@@ -62,7 +62,7 @@ Left Join System_GroupList B
 			if((!CID.Trim().Equals("")) && (ids.Length>0))
 			{
 				Sql=Sql+@"Declare @GroupID bigint 
-Set @GroupID="+ToSqlIdList(GroupID)+" \n"+@"Create Table #Temp1(
+Select @GroupID=ID From System_Group Where ID="+ToSqlIdList(GroupID)+" And CreateUserID=@UserID \n"+@"Create Table #Temp1(
 ID bigint
 )
 Insert Into #Temp1
@@ -77,7 +77,7 @@ And ContactID Not IN(
 Insert Into System_GroupList(GroupID,ContactID)
 Select @GroupID,A.ID From #Temp1 A
 Left Join System_GroupList L On L.GroupID=@GroupID And A.ID=L.ContactID
-Where L.ID Is Null
+Where L.ID Is Null And @GroupID Is Not Null
 
 Select Count(ContactID) As GroupNum From System_GroupList Where GroupID=@GroupID
 Drop Table #Temp1
@@ -87,14 +87,16 @@ Drop Table #Temp1
 			else//传回来的ID不存在时,执行清空操作
 			{
 				Sql=Sql+@"Declare @GroupID bigint 
-Set @GroupID="+ToSqlIdList(GroupID)+@" 
+Select @GroupID=ID From System_Group Where ID="+ToSqlIdList(GroupID)+@" And CreateUserID=@UserID 
 Delete System_GroupList Where  GroupID=@GroupID 
 Select Count(ContactID) As GroupNum From System_GroupList Where GroupID=@GroupID
 
 ";
 			}
 			DataTable dt= new DataTable();
-			COSystemLib.DataSource.Query(Sql,null,dt);
+			ParameterList pList=new ParameterList();
+			pList.addParameter("@UserID",HttpContext.Current.Session["UserID"].ToString());
+			COSystemLib.DataSource.Query(Sql,pList,dt);
 			return PublicFuction.CNullToInt64(dt.Rows[0][0]);
 		}
 
@@ -105,7 +107,7 @@ Select Count(ContactID) As GroupNum From System_GroupList Where GroupID=@GroupID
 			if((!CID.Trim().Equals("")) && (ids.Length>0))
 			{
 				Sql=Sql+@"Declare @GroupID bigint 
-Set @GroupID="+ToSqlIdList(GroupID)+" \n"+@"Create Table #Temp1(
+Select @GroupID=ID From System_Group Where ID="+ToSqlIdList(GroupID)+" And CreateUserID=@UserID \n"+@"Create Table #Temp1(
 ID bigint
 )
 Insert Into #Temp1
@@ -120,7 +122,7 @@ And ContactID Not IN(
 Insert Into System_GroupList(GroupID,ContactID)
 Select @GroupID,A.ID From #Temp1 A
 Left Join System_GroupList L On L.GroupID=@GroupID And A.ID=L.ContactID
-Where L.ID Is Null
+Where L.ID Is Null And @GroupID Is Not Null
 
 Select Count(ContactID) As GroupNum From System_GroupList Where GroupID=@GroupID
 Drop Table #Temp1
@@ -130,14 +132,16 @@ Drop Table #Temp1
 			else//传回来的ID不存在时,执行清空操作
 			{
 				Sql=Sql+@"Declare @GroupID bigint 
-Set @GroupID="+ToSqlIdList(GroupID)+@" 
+Select @GroupID=ID From System_Group Where ID="+ToSqlIdList(GroupID)+@" And CreateUserID=@UserID 
 Delete System_GroupList Where  GroupID=@GroupID 
 Select Count(ContactID) As GroupNum From System_GroupList Where GroupID=@GroupID
 
 ";
 			}
 			DataTable dt= new DataTable();
-			COSystemLib.DataSource.Query(Sql,null,dt);
+			ParameterList pList=new ParameterList();
+			pList.addParameter("@UserID",HttpContext.Current.Session["UserID"].ToString());
+			COSystemLib.DataSource.Query(Sql,pList,dt);
 			return PublicFuction.CNullToInt64(dt.Rows[0][0]);
 		}
 
@@ -159,14 +163,12 @@ Delete System_Group Where ID IN("+CID+@") And CreateUserID IN("+HttpContext.Curr
 			this.Parameters.addParameter("@TableName",TableName);
 			this.Parameters.addParameter("@IsPublic",IsPublic);
 			this.Parameters.addConditions("AND", "ID="+ToSqlIdList(ID));
+			this.Parameters.addConditions("AND", "CreateUserID="+ToSqlIdList(HttpContext.Current.Session["UserID"].ToString()));
 			return this.submit(OperatorType.UpdateOperator,LoggerType.Insert);
 		}
 
 		public int add(string GroupName,string TableName,string IsPublic)
 		{
-			
-			long businessId=this.getMaxBusinessId() +1;
-
 			this.Parameters.addParameter("@Name",GroupName);
 			this.Parameters.addParameter("@TableName",TableName);
 			this.Parameters.addParameter("@IsPublic",IsPublic);
@@ -175,7 +177,7 @@ Delete System_Group Where ID IN("+CID+@") And CreateUserID IN("+HttpContext.Curr
 			int result = 0;
 			result= this.submit(OperatorType.InsertOperator,LoggerType.Insert);
 			if(result > 0)
-				return PublicFuction.CNullToInt(businessId); 
+				return PublicFuction.CNullToInt(this.getMaxBusinessId()); 
 			else
 				return result;
 		}

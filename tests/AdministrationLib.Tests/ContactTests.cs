@@ -90,10 +90,13 @@ namespace AdministrationLib.Tests
             Login("201");
             Assert.Empty(group.MyGroup(null).Rows);
             Assert.Equal(0, group.Delete("1"));
+            Assert.Equal(0L, group.SetGroupAgent(pub.ToString(), "1"));
+            Assert.Equal(0L, group.SetGroupAgentUsers("", "1"));
+            Assert.Equal(0, group.update("Mine", "Office_Contact", "0", "1"));
             Login("101");
             Assert.Equal(2, group.Delete("1"));
             Assert.Equal(new[] { "Work" }, Column(group.MyGroup(null), "Name"));
-            Assert.Equal(3L, Scalar("SELECT COUNT(*) FROM System_Log WHERE TableName='System_Group'"));
+            Assert.Equal(4L, Scalar("SELECT COUNT(*) FROM System_Log WHERE TableName='System_Group'"));
         }
     }
 }
