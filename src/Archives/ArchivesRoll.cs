@@ -42,7 +42,7 @@ namespace AdministrationLib.Archives
             }
             if (rollNum != null && rollNum != "")
             {
-                sql = sql + " and a.archivesNum = '" + EscapeSql(rollNum) + "'  \n";
+                sql = sql + " and a.rollNum = '" + EscapeSql(rollNum) + "'  \n";
             }
             if (rollTitle != null && rollTitle != "")
             {
@@ -84,7 +84,7 @@ namespace AdministrationLib.Archives
         public DataTable findByFileCondition(string condition, string rollType, string fileNum, string fileTitle, string fileDuty, string fileKeyWords)
         {
             string sql = @"  select distinct a.* from Administration_Archives_Roll a   left join "
-            + "Administration_Archives_File b on a.rollId=b.rollId  ";
+            + "Administration_Archives_File b on a.rollId=b.rollId  Where 1=1 \n";
             if (condition != null)
             {
                 sql = sql + condition + "\n";

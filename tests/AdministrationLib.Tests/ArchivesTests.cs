@@ -69,11 +69,11 @@ namespace AdministrationLib.Tests
 
             ArchivesRoll roll = new ArchivesRoll();
             Assert.Equal(new[] { "Budget 2026" }, Column(roll.findByRollCondition(null, "2", null, "Budget"), "RollTitle"));
-            Assert.Equal(new[] { "Plans" }, Column(roll.findByRollCondition(" And a.RollID>1", "", "A-2", ""), "RollTitle"));
+            Assert.Equal(new[] { "Plans" }, Column(roll.findByRollCondition(" And a.RollID>1", "", "R-A-2", ""), "RollTitle"));
             DataTable found = roll.findRoll(" And A.RollType='2'");
             Assert.Equal(new[] { "Finance", "Finance" }, Column(found, "ArchivesName"));
-            Assert.Equal(new[] { "Budget 2026" }, Column(roll.findByFileCondition(" Where 1=1", "2", "F-7", "Salary", "Finance office", "sal"), "RollTitle"));
-            Assert.Empty(roll.findByFileCondition(" Where 1=1", "3", "F-7", null, null, null).Rows);
+            Assert.Equal(new[] { "Budget 2026" }, Column(roll.findByFileCondition(null, "2", "F-7", "Salary", "Finance office", "sal"), "RollTitle"));
+            Assert.Empty(roll.findByFileCondition(null, "3", "F-7", null, null, null).Rows);
         }
 
         [Fact]
