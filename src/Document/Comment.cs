@@ -56,8 +56,9 @@ namespace AdministrationLib.Document
             return submit(OperatorType.Delete, LoggerType.BusinessLog);
         }
 
-        public int Delete1(long CID)
+        public int Delete1(string TableName, long CID)
         {
+            Parameters.addConditions("AND", "TableName='" + (TableName ?? "").Replace("'", "''") + "'");
             Parameters.addConditions("AND", "CID=" + CID);
 
             return submit(OperatorType.Delete);
@@ -73,7 +74,7 @@ namespace AdministrationLib.Document
         public int Update(long ID, string Content, string UserID)
         { 
             Parameters.addParameter("@Content", Content);
-            Parameters.addParameter("@CreateUserID", HttpContext.Current.Session["UserID"].ToString());
+            Parameters.addParameter("@CreateUserID", UserID);
             Parameters.addParameter("@CreateDate", System.DateTime.Now.ToString());
             Parameters.addConditions("AND", "ID=" + ID);
             return submit(OperatorType.Update, LoggerType.BusinessLog);

@@ -119,7 +119,7 @@ Where MobilePhone<>'' And UserStatus='1' And A.UserID IN(
           Select CID From Office_RelateUser Where RelateID="+SqlIDs(RelateID)+" And TypeID=2 And TableName like '"+SqlStr(TableName)+@"%'
       ) 
       UNION 
-      Select UserID From System_Roles Where RoleID IN(
+      Select UserID From System_RoleUser Where RoleID IN(
           Select CID From Office_RelateUser Where RelateID="+SqlIDs(RelateID)+" And TypeID=3 And TableName like '"+SqlStr(TableName)+@"%'
       ) 
 )
@@ -222,7 +222,8 @@ Where  TableName='"+SqlStr(TableName)+@"'
                     if (CID != null)
                         Parameters.addParameter("@CID", CIDs[i]);
                     //返回新增结果
-                    submit(COSystemLib.BusinessBase.OperatorType.Insert, COSystemLib.BusinessBase.LoggerType.Task);
+                    if (submit(COSystemLib.BusinessBase.OperatorType.Insert, COSystemLib.BusinessBase.LoggerType.Task) < 0)
+                        return -100;
                 }
                 return 100;
             }

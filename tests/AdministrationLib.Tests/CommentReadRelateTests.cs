@@ -14,7 +14,7 @@ namespace AdministrationLib.Tests
             Assert.Equal(1, comment.add("Office_Document", 5, "first"));
             Login("101");
             comment.add("Office_Document", 5, "second");
-            comment.add("Office_Document", 6, "other");
+            comment.add("Office_Comment", 5, "other");
             Assert.Equal("first Li", string.Join(" ", comment.Find(1).Rows[0]["Content"], comment.Find(1).Rows[0]["UserName"]));
             DataTable list = comment.FindList("Office_Document", 5);
             Assert.Equal(new[] { "second", "first" }, Column(list, "Content"));
@@ -25,7 +25,7 @@ namespace AdministrationLib.Tests
             Assert.Equal(new[] { "second, edited", "first, edited" }, Column(comment.FindList("Office_Document", 5), "Content"));
             Assert.Equal(1, comment.Delete(1));
             Assert.Equal(new[] { "Add", "Add", "Add", "Update", "Update", "Delete" }, Column(Query("SELECT OperatorType FROM System_Log WHERE TableName='Office_Comment' ORDER BY ID"), "OperatorType"));
-            Assert.Equal(1, comment.Delete1(5));
+            Assert.Equal(1, comment.Delete1("Office_Document", 5));
             Assert.Equal(new[] { "other" }, Column(Query("SELECT Content FROM Office_Comment"), "Content"));
         }
 
@@ -106,6 +106,9 @@ namespace AdministrationLib.Tests
             relate.add("3", "Other", "7", "1", "101");
             Assert.Equal(1, relate.delRID("3"));
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM Office_RelateUser"));
+            Execute("INSERT INTO System_RoleUser (RoleID, UserID) VALUES (9, 201)");
+            relate.add("Notice", "8", "3", "9");
+            Assert.Equal(new[] { "201" }, Column(relate.getRelateUserMobile("8", "Notice"), "UserID"));
         }
     }
 }
