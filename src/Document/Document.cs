@@ -90,10 +90,14 @@ And IsNull(A.Status,0) Not IN (0)
             }
             if (new COSystemLib.Ado.SystemParamValue().getParamValue("10052002", "1").Equals("1"))
             {
-                SQL = SQL + @" And A.ID Not IN( 
-     Select A.ID From Office_Document A Where A.ID IN( Select RelateID From Office_RelateUser Where TypeID=2 And CID IN(Select DepartmentID From System_Users Where UserID=@UserID) )      And  DateDiff(d,A.SendDate,'" + new HumanResourceLib.HumanInfo.ChangeDetail().GetLastDepartmentChange(System.Web.HttpContext.Current.Session["UserID"].ToString()).ToString("yyyy-MM-dd") + @"')>0 ";
-                SQL = SQL + @") 
+                DateTime minDate = new HumanResourceLib.HumanInfo.ChangeDetail().GetLastDepartmentChange(System.Web.HttpContext.Current.Session["UserID"].ToString());
+                if ((minDate.Year > 1900) && (minDate.Year < 9999))
+                {
+                    SQL = SQL + @" And A.ID Not IN( 
+     Select A.ID From Office_Document A Where A.ID IN( Select RelateID From Office_RelateUser Where TypeID=2 And CID IN(Select DepartmentID From System_Users Where UserID=@UserID) )      And  DateDiff(d,A.SendDate,'" + minDate.ToString("yyyy-MM-dd") + @"')>0 ";
+                    SQL = SQL + @") 
 ";
+                }
             }
 
             SQL = SQL + @" Order By A.ID Desc ";

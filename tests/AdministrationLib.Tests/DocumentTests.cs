@@ -121,6 +121,7 @@ namespace AdministrationLib.Tests
             Login("201");
             Assert.Equal(new[] { recent.ToString(), mine.ToString() }, Column(new Document.Document().queryMyReceive((string)null), "ID"));
             Assert.Equal(new[] { recent.ToString(), mine.ToString() }, Column(new Document.Document().queryMyReceive(new Hashtable()), "ID"));
+            Assert.Equal(new[] { recent.ToString(), mine.ToString() }, Column(new Document.Document().HomeMyReceive(null, 0), "ID"));
 
             Execute("INSERT INTO System_ParamValue (ParamTypeID, ParamValue, OrderID) VALUES ('10052002', '0', 1)");
             Assert.Equal(new[] { recent.ToString(), mine.ToString(), old.ToString() }, Column(new Document.Document().queryMyReceive((string)null), "ID"));
