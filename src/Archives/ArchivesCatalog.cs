@@ -92,7 +92,7 @@ namespace AdministrationLib.Archives
         /// <returns></returns>
         public int delete(string archivesId)
         {
-            Parameters.addConditions("AND", "archivesId='" + EscapeSql(Convert.ToString(archivesId)) + "'");
+            Parameters.addConditions("AND", "archivesId='" + EscapeSql(archivesId) + "'");
             return submit(OperatorType.Delete);
         }
 
@@ -105,7 +105,7 @@ namespace AdministrationLib.Archives
         public int update(string archivesName, string archivesId)
         {
             Parameters.addParameter("@archivesName", archivesName);
-            Parameters.addConditions("AND", "archivesId='" + EscapeSql(Convert.ToString(archivesId)) + "'");
+            Parameters.addConditions("AND", "archivesId='" + EscapeSql(archivesId) + "'");
             return submit(OperatorType.Update);
         }
 
