@@ -250,7 +250,7 @@ Delete Office_Contact
 			}
 			else
 			{
-				this.Parameters.addParameter("@Company", (string)null);
+				this.Parameters.addParameter("@Company", null);
 			}
 			this.Parameters.addParameter("@Address", Address);
 			this.Parameters.addParameter("@Zip", Zip);
