@@ -172,10 +172,8 @@ Left Join Administration_Archives_Roll R On A.RollID=R.RollID where 1=1
             Parameters.addParameter("@registerDateTime", PublicFuction.CDateToStr(System.DateTime.Now));
             Parameters.addParameter("@fileAccessory", PublicFuction.CNullToStr(attachFileID));             
 
-            long returnValue = 0;
-
             //记录业务日志
-            returnValue = submit(OperatorType.Add, LoggerType.BusinessLog);
+            long returnValue = submit(OperatorType.Add, LoggerType.BusinessLog);
 
             if (returnValue >= 0)
             {

@@ -299,7 +299,6 @@ And Not Exists (
             string[] Mdepartmentids = (Mdepartmentid == null ? "" : Mdepartmentid.Replace("'", "")).Split(',');
             #endregion
 
-            ReturnCode rc = new ReturnCode();
             #region 组合SQL语句
             System.Text.StringBuilder SBfield = new System.Text.StringBuilder();
             System.Text.StringBuilder SBValues = new System.Text.StringBuilder();
@@ -399,7 +398,7 @@ Select @ID
             #endregion
 
             DataTable tempTable = new DataTable();
-            rc = DataSource.Query(SBSQL.ToString(), tempTable);
+            ReturnCode rc = DataSource.Query(SBSQL.ToString(), tempTable);
             if (tempTable.Rows.Count > 0)
             {
                 //返回修改后的发文ID
@@ -420,7 +419,6 @@ Select @ID
             string[] Mdepartmentids = (Mdepartmentid == null ? "" : Mdepartmentid.Replace("'", "")).Split(',');
             #endregion
 
-            ReturnCode rc = new ReturnCode();
             #region 组合SQL语句
             System.Text.StringBuilder SBfield = new System.Text.StringBuilder();
             System.Text.StringBuilder SBSQL = new System.Text.StringBuilder();
@@ -521,7 +519,7 @@ Delete Office_UserDelete Where TableName='Office_Document' And CID=@ID
             #endregion
 
             DataTable tempTable = new DataTable();
-            rc = DataSource.Query(SBSQL.ToString(), tempTable);
+            ReturnCode rc = DataSource.Query(SBSQL.ToString(), tempTable);
             if (tempTable.Rows.Count > 0)
             {
                 if (ht["TimeMsg"] != null && ht["TimeMsg"].ToString().Equals("1") && ht["Status"] != null && ht["Status"].ToString().Equals("1"))

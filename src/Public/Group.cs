@@ -174,8 +174,7 @@ Delete System_Group Where ID IN("+CID+@") And CreateUserID IN("+HttpContext.Curr
 			this.Parameters.addParameter("@IsPublic",IsPublic);
 			this.Parameters.addParameter("@CreateUserID", HttpContext.Current.Session["UserID"].ToString());
 			this.Parameters.addParameter("@CreateDate", DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
-			int result = 0;
-			result= this.submit(OperatorType.InsertOperator,LoggerType.Insert);
+			int result = this.submit(OperatorType.InsertOperator,LoggerType.Insert);
 			if(result > 0)
 				return PublicFuction.CNullToInt(this.getMaxBusinessId()); 
 			else
